@@ -1,0 +1,53 @@
+using System;
+using System.Linq;
+using MelroVan.ML.Contracts;
+using NDesk.Options;
+
+namespace MelroVan.ML.Builder
+{
+    [Serializable]
+    internal class CommandRunArgumentParser
+    {
+        public CommandRunArgumentParser() { }
+
+        /// <summary>
+        /// Fills BuilderArguments from options written as -l, --label and so on; each option needs
+        /// a value.
+        /// </summary>
+        public static BuilderArguments ParseRegression(string[] args)
+        {
+            var arguments = new BuilderArguments();
+            var p = new OptionSet()
+                    {
+                        {
+                            "l=|label", "Specify label", arg => arguments.Label = arg
+                        },
+                        {
+                            "f=|features", "Specify features", arg => arguments.Features = arg
+                        },
+                        {
+                            "i=|input", "Specify input file", arg => arguments.Input = arg
+                        },
+                        {
+                            "o=|output", "Specify output ML model", arg => arguments.Output = arg
+                        },
+                        {
+                            "t=|time",
+                            "Specify training time in seconds",
+                            arg => arguments.Time = arg
+                        },
+                        {
+                            "m=|optimize",
+                            "Specify optimization metric",
+                            arg => arguments.Optimization = arg
+                        }
+                    };
+
+            // Unrecognised arguments are returned in extra and otherwise ignored, so typos pass
+            // silently.
+            var extra = p.Parse(args.ToArray());
+            // Options not given stay at their BuilderArguments defaults; nothing is checked here.
+            return arguments;
+        }
+    }
+}
