@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using MelroVan.ML.Contracts;
-using NDesk.Options;
+using Mono.Options;
 
 namespace MelroVan.ML.Builder
 {

@@ -34,7 +34,7 @@ namespace MelroVan.ML.Builder.Regression
                 {
                     if (x.ValidationMetrics != null)
                     {
-                        callback.JsonReport(ReportEvents.EVENT, Parameters.SessionId, new
+                        callback.JsonReport(ReportEvents.TrainingInProgress, Parameters.SessionId, new
                         {
                             errEx = x.Exception != null ? x.Exception.Message : null,
                             trainer = x.TrainerName,
@@ -49,7 +49,7 @@ namespace MelroVan.ML.Builder.Regression
             var result = experiment.Execute(trainData: dataview, columnInformation: producedColumns, progressHandler: progress);
             // Assumes Execute produced a best run; its ValidationMetrics are read without a null
             // check, unlike the per-trial handler.
-            callback.JsonReport(ReportEvents.READY, Parameters.SessionId, new
+            callback.JsonReport(ReportEvents.TrainingCompleted, Parameters.SessionId, new
             {
                 errEx = result.BestRun.Exception != null ? result.BestRun.Exception.Message : null,
                 trainer = result.BestRun.TrainerName,

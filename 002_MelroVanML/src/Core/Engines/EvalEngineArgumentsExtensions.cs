@@ -1,13 +1,15 @@
+using MelroVan.ML.Common.Extensions;
 using MelroVan.ML.Contracts;
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace MelroVan.ML.Core.Engines
 {
     /// <summary>
     /// Extension entry point that evaluates one JSON record against a model chosen by
     /// EvalEngineArguments; arg.ByPath decides whether model and concept come from files or from
-    /// text.
+    /// bytes.
     /// </summary>
     public static class EvalEngineArgumentsExtensions
     {
@@ -29,8 +31,8 @@ namespace MelroVan.ML.Core.Engines
             // the prediction need them.
             var types = PredictionEngine.GetTypes
                 (
-                    modelKeyId: arg.Key,
-                    conceptName:
+                    key: arg.Key,
+                    concept:
                         arg.ByPath
                             ? arg.ConceptPath.ReadFromFile()
                             : ModelEngine.ModelBoxesName(ModelEngine.ModelBoxesBase(), concept: arg.Concept)
@@ -45,10 +47,10 @@ namespace MelroVan.ML.Core.Engines
             // The same arg.Key is passed here as to GetTypes.
             var prediction = PredictionEngine.Predict
                 (
-                    modelKeyId: arg.Key,
-                    modelStringRepresentation: arg.ByPath ? arg.ModelPath.ReadFromFile() : arg.Model,
-                    input_type: input_type,
-                    output_type: output_type,
+                    key: arg.Key,
+                    frmlModel: arg.ByPath ? File.ReadAllBytes(arg.ModelPath) : arg.Model,
+                    inputType: input_type,
+                    outputType: output_type,
                     input: input_instance
                 );
 

@@ -74,13 +74,13 @@ namespace MelroVan.ML.Core.Engines
                 case "bool":
                 case "boolean":
                 {
-                    return PropertyType.Bool;
+                    return PropertyType.Boolean;
                 }
                 case "float":
                 case "double":
                 case "decimal":
                 {
-                    return PropertyType.Numeric;
+                    return PropertyType.Single;
                 }
             }
 

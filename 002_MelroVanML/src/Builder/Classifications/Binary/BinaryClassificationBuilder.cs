@@ -34,7 +34,7 @@ namespace MelroVan.ML.Builder.Classifications.Binary
                     // Failed trials with no validation metrics are not reported at all.
                     if (x.ValidationMetrics != null)
                     {
-                        callback.JsonReport(ReportEvents.EVENT, Parameters.SessionId, new
+                        callback.JsonReport(ReportEvents.TrainingInProgress, Parameters.SessionId, new
                         {
                             errEx = x.Exception != null ? x.Exception.Message : null,
                             trainer = x.TrainerName,
@@ -50,7 +50,7 @@ namespace MelroVan.ML.Builder.Classifications.Binary
 
             // The READY report reuses the EVENT field names so a consumer can parse both the same
             // way; BestRun metrics are read without a null check.
-            callback.JsonReport(ReportEvents.READY, Parameters.SessionId, new
+            callback.JsonReport(ReportEvents.TrainingCompleted, Parameters.SessionId, new
             {
                 errEx = result.BestRun.Exception != null ? result.BestRun.Exception.Message : null,
                 trainer = result.BestRun.TrainerName,

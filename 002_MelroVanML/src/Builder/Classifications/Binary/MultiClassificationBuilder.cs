@@ -35,7 +35,7 @@ namespace MelroVan.ML.Builder.Classifications.Binary
                if (x.ValidationMetrics != null)
                {
 
-                   callback.JsonReport(ReportEvents.EVENT, Parameters.SessionId, new
+                   callback.JsonReport(ReportEvents.TrainingInProgress, Parameters.SessionId, new
                    {
                        errEx = x.Exception != null ? x.Exception.Message : null,
                        trainer = x.TrainerName,
@@ -53,7 +53,7 @@ namespace MelroVan.ML.Builder.Classifications.Binary
 
             // Field names match the per-trial events, including metric3; BestRun metrics are not
             // null-checked here.
-            callback.JsonReport(ReportEvents.READY, Parameters.SessionId, new
+            callback.JsonReport(ReportEvents.TrainingCompleted, Parameters.SessionId, new
             {
                 errEx = result.BestRun.Exception != null ? result.BestRun.Exception.Message : null,
                 trainer = result.BestRun.TrainerName,
