@@ -143,6 +143,8 @@ namespace Microsoft.ML.AutoML
         protected override IEstimator<ITransformer> Trainer(RegressionTrainer trainer, string label)
         {
             var trainers = Context.Regression.Trainers;
+            // SDCA is capped in passes: on unscaled labels it can otherwise run for minutes on a
+            // few rows, past any time the experiment was given.
             return trainer switch
             {
                 RegressionTrainer.Sdca => trainers.Sdca(label, FeaturesColumn, maximumNumberOfIterations: 100),
