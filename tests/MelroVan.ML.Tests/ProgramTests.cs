@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using MelroVan.ML.Builder;
 using MelroVan.ML.Comms;
 using MelroVan.ML.Contracts;
@@ -81,6 +82,18 @@ namespace MelroVan.ML.Tests
             {
                 server.Kill();
             }
+        }
+
+        [Fact]
+        public void ServerStartReturnsAtOnceAndShutdownEndsItCleanly()
+        {
+            var server = new LocalMachineServer(new BuildService(), Environment.ProcessId * 10L + 8);
+            Task start = null;
+
+            Assert.True(Task.Run(() => { start = server.Start(); }).Wait(5000));
+            server.Shutdown();
+
+            Assert.True(start.Wait(5000));
         }
     }
 }

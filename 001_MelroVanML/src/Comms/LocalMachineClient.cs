@@ -122,7 +122,15 @@ namespace MelroVan.ML.Comms
                 Console.WriteLine(("Waiting for client to make a connection..."));
                 NamedPipeServerStream stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
-                stream.WaitForConnectionAsync(_cancellation.Token).Wait(_cancellation.Token);
+                try
+                {
+                    await stream.WaitForConnectionAsync(_cancellation.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    stream.Dispose();
+                    break;
+                }
 
                 lock (syncRoot)
                 {
@@ -141,8 +149,14 @@ namespace MelroVan.ML.Comms
             JsonRpc rpcListener = JsonRpc.Attach(stream, _serverInstance);
             Console.WriteLine(string.Format("JSON-RPC listener attached to #{0}. Waiting for requests...", clientId));
 
-            await rpcListener.Completion;
-            _manager.Dequeue(clientId);
+            try
+            {
+                await rpcListener.Completion;
+            }
+            finally
+            {
+                _manager.Dequeue(clientId);
+            }
             Console.WriteLine(string.Format("Connection #{0} terminated.", clientId));
         }
 
