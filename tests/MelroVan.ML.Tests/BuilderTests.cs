@@ -28,6 +28,8 @@ namespace MelroVan.ML.Tests
             arguments.Algorithms = new[] { "OnlineGradientDescent" };
             var parameters = (RegressionBuildParameter)ParametersFactory.Create(arguments);
             Assert.Equal(RegressionMetric.MeanAbsoluteError, parameters.Optimization);
+            arguments.Optimization = null;
+            Assert.Equal(RegressionMetric.MeanAbsoluteError, ((RegressionBuildParameter)ParametersFactory.Create(arguments)).Optimization);
 
             var trials = Build(parameters).Of("TrainingInProgress");
 

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using MelroVan.ML.Builder;
 using MelroVan.ML.Contracts;
 using MelroVan.ML.Core.Engines;
@@ -29,6 +30,9 @@ namespace MelroVan.ML.Tests
                 Assert.Equal(new[] { "diesel", "petrol", "electric" }, (string[])prediction["Classes"]);
                 Assert.Equal(3, ((float[])prediction["Score"]).Length);
             }
+
+            var cars = new[] { ("{\"price\": 4500, \"year\": 2001}", "diesel"), (input, "electric") };
+            Parallel.For(0, 400, i => Assert.Equal(cars[i % 2].Item2, new EvalEngineArguments { ConceptPath = conceptPath, ModelPath = arguments.Output }.Eval(cars[i % 2].Item1)["PredictedLabel"]));
         }
     }
 }

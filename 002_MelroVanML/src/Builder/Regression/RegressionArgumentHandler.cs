@@ -22,7 +22,7 @@ namespace MelroVan.ML.Builder.Regression
                                                       Label = arg.Label,
                                                       Input = arg.Input,
                                                       Output = arg.Output,
-                                                      Optimization = Enum.TryParse(arg.Optimization.Replace(" ", ""), true, out RegressionMetric result)
+                                                      Optimization = Enum.TryParse(arg.Optimization?.Replace(" ", ""), true, out RegressionMetric result)
                                                                          ? result
                                                                          : RegressionMetric.MeanAbsoluteError //default optimization
                                                   };

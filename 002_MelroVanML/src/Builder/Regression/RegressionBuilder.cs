@@ -28,7 +28,7 @@ namespace MelroVan.ML.Builder.Regression
             producedColumns.LabelColumnName = Parameters.Label;
 
             // Trials whose ValidationMetrics is null are skipped, so a trial that failed before
-            // validation sends no EVENT report.
+            // validation sends no TrainingInProgress report.
             Progress<RunDetail<RegressionMetrics>> progress = new Progress<RunDetail<RegressionMetrics>>(
                 x =>
                 {

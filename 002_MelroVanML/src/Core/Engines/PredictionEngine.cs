@@ -41,7 +41,12 @@ namespace MelroVan.ML.Core.Engines
 
             PredictionEngineInstance engine = instance.Value;
 
-            dynamic result = engine.Engine.Predict(input);
+            // The engine is not thread-safe, so calls sharing it predict one at a time.
+            dynamic result;
+            lock (engine)
+            {
+                result = engine.Engine.Predict(input);
+            }
 
             var b = new Dictionary<string, object>();
 

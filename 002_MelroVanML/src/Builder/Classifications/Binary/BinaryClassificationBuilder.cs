@@ -48,8 +48,8 @@ namespace MelroVan.ML.Builder.Classifications.Binary
             var experiment = Context.Auto().BinaryClassification(settings);
             var result = experiment.Execute(trainData: dataview, columnInformation: producedColumns, progressHandler: progress);
 
-            // The READY report reuses the EVENT field names so a consumer can parse both the same
-            // way; BestRun metrics are read without a null check.
+            // The TrainingCompleted report reuses the TrainingInProgress field names so a consumer
+            // can parse both the same way; BestRun metrics are read without a null check.
             callback.JsonReport(ReportEvents.TrainingCompleted, Parameters.SessionId, new
             {
                 errEx = result.BestRun.Exception != null ? result.BestRun.Exception.Message : null,

@@ -31,7 +31,7 @@ namespace MelroVan.ML.Builder.Classifications.Binary
             Progress<RunDetail<MulticlassClassificationMetrics>> progress = new Progress<RunDetail<MulticlassClassificationMetrics>>(
            x =>
            {
-               // A trial without validation metrics sends no EVENT.
+               // A trial without validation metrics sends no TrainingInProgress report.
                if (x.ValidationMetrics != null)
                {
 
