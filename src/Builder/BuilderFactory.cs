@@ -12,9 +12,9 @@ namespace MelroVan.ML.Builder
         /// </summary>
         public static IModelBuilder Create(IBuilderParameters parameters)
         {
-            if (parameters is RegressionBuildParameter build)
+            if (parameters is RegressionBuildParameter regression)
             {
-                return new RegressionBuilder(build);
+                return new RegressionBuilder(regression);
             }
 
             if (parameters is MultiClassificationBuildParameter multiClassification)

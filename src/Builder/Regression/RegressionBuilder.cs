@@ -24,8 +24,8 @@ namespace MelroVan.ML.Builder.Regression
             // because the trainer list is read when Regression(settings) is called.
             FilterAlgorithms(settings);
 
-            var producedColumns = new ColumnInformation();
-            producedColumns.LabelColumnName = Parameters.Label;
+            var columnInformation = new ColumnInformation();
+            columnInformation.LabelColumnName = Parameters.Label;
 
             // Trials whose ValidationMetrics is null are skipped, so a trial that failed before
             // validation sends no TrainingInProgress report.
@@ -46,7 +46,7 @@ namespace MelroVan.ML.Builder.Regression
                 });
 
             var experiment = Context.Auto().Regression(settings);
-            var result = experiment.Execute(trainData: dataview, columnInformation: producedColumns, progressHandler: progress);
+            var result = experiment.Execute(trainData: dataview, columnInformation: columnInformation, progressHandler: progress);
             // Assumes Execute produced a best run; its ValidationMetrics are read without a null
             // check, unlike the per-trial handler.
             callback.JsonReport(ReportEvents.TrainingCompleted, Parameters.SessionId, new

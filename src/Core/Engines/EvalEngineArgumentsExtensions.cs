@@ -35,7 +35,7 @@ namespace MelroVan.ML.Core.Engines
                     concept:
                         arg.ByPath
                             ? arg.ConceptPath.ReadFromFile()
-                            : ModelEngine.ModelBoxesName(ModelEngine.ModelBoxesBase(), concept: arg.Concept)
+                            : ModelEngine.ReadConcept(ModelEngine.ConceptEncoding(), concept: arg.Concept)
                 );
 
             var input_type = types.Item1;
@@ -48,7 +48,7 @@ namespace MelroVan.ML.Core.Engines
             var prediction = PredictionEngine.Predict
                 (
                     key: arg.Key,
-                    frmlModel: arg.ByPath ? File.ReadAllBytes(arg.ModelPath) : arg.Model,
+                    modelBytes: arg.ByPath ? File.ReadAllBytes(arg.ModelPath) : arg.Model,
                     inputType: input_type,
                     outputType: output_type,
                     input: input_instance

@@ -8,7 +8,7 @@ namespace MelroVan.ML.Core.Engines
         /// <summary>
         /// The encoding a concept is read in, the same as a concept file's.
         /// </summary>
-        public static Encoding ModelBoxesBase()
+        public static Encoding ConceptEncoding()
         {
             return Encoding.UTF8;
         }
@@ -17,7 +17,7 @@ namespace MelroVan.ML.Core.Engines
         /// The concept text of the bytes, read as a concept file is, so a byte order mark is
         /// dropped.
         /// </summary>
-        public static string ModelBoxesName(Encoding encoding, byte[] concept)
+        public static string ReadConcept(Encoding encoding, byte[] concept)
         {
             using (StreamReader reader = new StreamReader(new MemoryStream(concept), encoding))
             {

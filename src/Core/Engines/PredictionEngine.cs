@@ -33,11 +33,11 @@ namespace MelroVan.ML.Core.Engines
             return inOut.Value;
         }
 
-        public static IDictionary<string, object> Predict(string key, byte[] frmlModel, Type inputType, Type outputType, dynamic input)
+        public static IDictionary<string, object> Predict(string key, byte[] modelBytes, Type inputType, Type outputType, dynamic input)
         {
             // Only the first call for a key builds the engine; later calls reuse it and ignore
             // their own model bytes and types, so a key must always map to the same model.
-            Lazy<PredictionEngineInstance> instance = Engines.GetOrAdd(key, k => new Lazy<PredictionEngineInstance>(() => CreatePredictionEngine(frmlModel, inputType, outputType)));
+            Lazy<PredictionEngineInstance> instance = Engines.GetOrAdd(key, k => new Lazy<PredictionEngineInstance>(() => CreatePredictionEngine(modelBytes, inputType, outputType)));
 
             PredictionEngineInstance engine = instance.Value;
 
@@ -107,12 +107,12 @@ namespace MelroVan.ML.Core.Engines
         }
 
 
-        public static PredictionEngineInstance CreatePredictionEngine(byte[] frmlModel, Type input, Type output)
+        public static PredictionEngineInstance CreatePredictionEngine(byte[] modelBytes, Type input, Type output)
         {
             MLContext mlContext = new MLContext();
 
             ITransformer model;
-            using (MemoryStream stream = new MemoryStream(frmlModel))
+            using (MemoryStream stream = new MemoryStream(modelBytes))
             {
                 model = mlContext.Model.Load(stream, out DataViewSchema _);
             }

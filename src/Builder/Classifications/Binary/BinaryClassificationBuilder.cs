@@ -25,8 +25,8 @@ namespace MelroVan.ML.Builder.Classifications.Binary
             // restricted trainer list is used.
             FilterAlgorithms(settings);
 
-            var producedColumns = new ColumnInformation();
-            producedColumns.LabelColumnName = Parameters.Label;
+            var columnInformation = new ColumnInformation();
+            columnInformation.LabelColumnName = Parameters.Label;
 
             Progress<RunDetail<BinaryClassificationMetrics>> progress = new Progress<RunDetail<BinaryClassificationMetrics>>(
                 x =>
@@ -46,7 +46,7 @@ namespace MelroVan.ML.Builder.Classifications.Binary
                 });
 
             var experiment = Context.Auto().BinaryClassification(settings);
-            var result = experiment.Execute(trainData: dataview, columnInformation: producedColumns, progressHandler: progress);
+            var result = experiment.Execute(trainData: dataview, columnInformation: columnInformation, progressHandler: progress);
 
             // The TrainingCompleted report reuses the TrainingInProgress field names so a consumer
             // can parse both the same way; BestRun metrics are read without a null check.

@@ -38,11 +38,11 @@ namespace MelroVan.ML.Builder.Classifications.Binary
             parameters.Kinds = new DataKind[features.Length];
             for (int i = 0; i < features.Length; i++)
             {
-                string[] spf = features[i].Split(':').Where(a => !string.IsNullOrEmpty(a)).ToArray();
+                string[] featureKind = features[i].Split(':').Where(a => !string.IsNullOrEmpty(a)).ToArray();
                 // Rejects a pair that does not split into exactly two non-empty parts.
-                if (spf.Length != 2) throw new Exception("Feature should have name:kind format separated by comma");
-                parameters.Features[i] = spf[0];
-                parameters.Kinds[i] = (DataKind)Enum.Parse(typeof(DataKind), spf[1], true);
+                if (featureKind.Length != 2) throw new Exception("Feature should have name:kind format separated by comma");
+                parameters.Features[i] = featureKind[0];
+                parameters.Kinds[i] = (DataKind)Enum.Parse(typeof(DataKind), featureKind[1], true);
             }
 
             return parameters;

@@ -25,8 +25,8 @@ namespace MelroVan.ML.Builder.Classifications.Binary
             // builds the experiment.
             FilterAlgorithms(settings);
 
-            var producedColumns = new ColumnInformation();
-            producedColumns.LabelColumnName = Parameters.Label;
+            var columnInformation = new ColumnInformation();
+            columnInformation.LabelColumnName = Parameters.Label;
 
             Progress<RunDetail<MulticlassClassificationMetrics>> progress = new Progress<RunDetail<MulticlassClassificationMetrics>>(
            x =>
@@ -49,7 +49,7 @@ namespace MelroVan.ML.Builder.Classifications.Binary
 
 
             var experiment = Context.Auto().MulticlassClassification(settings);
-            var result = experiment.Execute(trainData: dataview, columnInformation: producedColumns, progressHandler: progress);
+            var result = experiment.Execute(trainData: dataview, columnInformation: columnInformation, progressHandler: progress);
 
             // Field names match the per-trial events, including metric3; BestRun metrics are not
             // null-checked here.

@@ -14,7 +14,7 @@ namespace MelroVan.ML.Engine.DynamicTypes.Builder {
         /// </summary>
         public static Assembly CompileModule(this ModuleInfo concept) {
 
-            var mod = ManagedTypeBuilderUtility.GetModuleBuilder(concept.Name, new Version(concept.Version), out var AsmBuilder);
+            var mod = ManagedTypeBuilderUtility.GetModuleBuilder(concept.Name, new Version(concept.Version), out var assemblyBuilder);
 
             foreach (var item in concept) {
                 var tb = BuildNativeType(item, mod);
@@ -23,20 +23,20 @@ namespace MelroVan.ML.Engine.DynamicTypes.Builder {
 
             // The AssemblyBuilder is returned as the compiled assembly; the created types are
             // reached through it.
-            return AsmBuilder;
+            return assemblyBuilder;
         }
 
-        static TypeBuilder BuildNativeType(FactInfo module, ModuleBuilder mod) {
+        static TypeBuilder BuildNativeType(FactInfo fact, ModuleBuilder mod) {
 
             // A default constructor is emitted only when no property is a list; otherwise an empty
             // constructor is defined and filled below.
             var tb = ManagedTypeBuilderUtility.GetTypeBuilder(
-                module.FullName,
+                fact.FullName,
                 mod,
-                !module.Properties.Any(x => x.IsCollection),
+                !fact.Properties.Any(x => x.IsCollection),
                 out var ctor);
             var fields = new List<Tuple<FieldBuilder, Property>>();
-            foreach (var p in module.Properties) {
+            foreach (var p in fact.Properties) {
 
                 // Collection properties become List of the resolved type, e.g. "System.String"
                 // gives List<string>.
@@ -69,7 +69,7 @@ namespace MelroVan.ML.Engine.DynamicTypes.Builder {
 
             // The parameterless constructor defined without a body must get IL here, or CreateType
             // fails.
-            if (module.Properties.Any(x => x.IsCollection)) {
+            if (fact.Properties.Any(x => x.IsCollection)) {
                 //has list
                 ManagedTypeBuilderUtility.BuildCustomConstructor(ctor, lists);
             }

@@ -83,12 +83,12 @@ namespace MelroVan.ML.Engine.DynamicTypes.Builder {
             foreach (var item in list) {
 
                 var fb = item.Field;
-                var ltype = item.ListElementType;
+                var elementType = item.ListElementType;
 
-                var ltype2 = typeof(List<>).MakeGenericType(ltype);
+                var listType = typeof(List<>).MakeGenericType(elementType);
                 // Looked up on the closed generic type so Newobj targets the matching List
                 // constructor.
-                var ctor = ltype2.GetConstructor(Type.EmptyTypes);
+                var ctor = listType.GetConstructor(Type.EmptyTypes);
 
                 il.Emit(OpCodes.Ldarg_0); // Stack = [this]
                 il.Emit(OpCodes.Newobj, ctor); // Stack = [this, List]
