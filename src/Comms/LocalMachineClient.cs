@@ -18,11 +18,11 @@ namespace MelroVan.ML.Comms
             _pipeName = GetServerPipeName(parentProcessId);            
         }
 
-        public TResult Invoke<TResult>(string name, object[] arguments, IProgress<object> callback = null, int timeout = -1)
+        public TResult Invoke<TResult>(string name, object[] arguments, IProgress<object> callback = null, int timeout = Timeout.Infinite)
         {
             return InvokeAsync<TResult>(name, arguments, callback, timeout).Result;
         }
-        public async Task<TResult> InvokeAsync<TResult>(string name, object[] arguments, IProgress<object> callback = null, int timeout = -1)
+        public async Task<TResult> InvokeAsync<TResult>(string name, object[] arguments, IProgress<object> callback = null, int timeout = Timeout.Infinite)
         {
             using (NamedPipeClientStream stream = new NamedPipeClientStream(".", _pipeName, PipeDirection.InOut, PipeOptions.Asynchronous))
             {
@@ -40,12 +40,12 @@ namespace MelroVan.ML.Comms
 
         }
 
-        public void Invoke(string name, object[] arguments, IProgress<object> callback = null, int timeout = -1)
+        public void Invoke(string name, object[] arguments, IProgress<object> callback = null, int timeout = Timeout.Infinite)
         {
 
             InvokeAsync(name, arguments, callback, timeout).GetAwaiter().GetResult();
         }
-        public async Task InvokeAsync(string name, object[] arguments, IProgress<object> callback = null, int timeout = -1)
+        public async Task InvokeAsync(string name, object[] arguments, IProgress<object> callback = null, int timeout = Timeout.Infinite)
         {
             using (NamedPipeClientStream stream = new NamedPipeClientStream(".", _pipeName, PipeDirection.InOut, PipeOptions.Asynchronous))
             {
@@ -120,7 +120,7 @@ namespace MelroVan.ML.Comms
             {
 
                 Console.WriteLine(("Waiting for client to make a connection..."));
-                NamedPipeServerStream stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                NamedPipeServerStream stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
                 try
                 {
