@@ -27,11 +27,7 @@ namespace MelroVan.ML.Builder
             // order as Features, and Kinds must be at least as long as Features.
             for (int index = 0; index < parameters.Features.Length; index++)
             {
-                string column = parameters.Features[index];
-
-                TextLoader.Column datasetColumn = new TextLoader.Column(column, parameters.Kinds[index], index);
-
-                datasetColumns.Add(datasetColumn);
+                datasetColumns.Add(new TextLoader.Column(parameters.Features[index], parameters.Kinds[index], index));
             }
 
             loadOptions.Columns = datasetColumns.ToArray();

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using MelroVan.ML.Contracts;
 using Mono.Options;
 
@@ -43,9 +42,8 @@ namespace MelroVan.ML.Builder
                         }
                     };
 
-            // Unrecognised arguments are returned in extra and otherwise ignored, so typos pass
-            // silently.
-            var extra = p.Parse(args.ToArray());
+            // Parse returns the unrecognised arguments, which are ignored, so typos pass silently.
+            p.Parse(args);
             // Options not given stay at their BuilderArguments defaults; nothing is checked here.
             return arguments;
         }

@@ -19,9 +19,7 @@ namespace MelroVan.ML.Builder
         {
             var model = new {Type = type, Message = obj, sessionId};
 
-            string settings = JsonConvert.SerializeObject(model);
-
-            progress.Report(settings);
+            progress.Report(JsonConvert.SerializeObject(model));
         }
     }
 }

@@ -119,7 +119,7 @@ namespace MelroVan.ML.Comms
             while (!_cancellation.IsCancellationRequested)
             {
 
-                Console.WriteLine(("Waiting for client to make a connection..."));
+                Console.WriteLine("Waiting for client to make a connection...");
                 NamedPipeServerStream stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
                 try

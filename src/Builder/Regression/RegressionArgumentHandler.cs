@@ -35,7 +35,7 @@ namespace MelroVan.ML.Builder.Regression
             }
 
             // Empty entries are dropped, so "a:Single,,b:Int32" gives two features.
-            var features = arg.Features.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToArray();
+            var features = arg.Features.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
             parameters.Features = new string[features.Length];
 
@@ -46,7 +46,7 @@ namespace MelroVan.ML.Builder.Regression
                 // Each entry must be exactly name:kind. For example, "price:Single" becomes
                 // Features "price" and Kinds Single. Kind names are matched without regard to
                 // case.
-                var featureKind = features[i].Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToArray();
+                var featureKind = features[i].Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                 if (featureKind.Length != 2)
                 {

@@ -45,7 +45,7 @@ namespace MelroVan.ML.Core.Engines
             var input_instance = input.JsonToObject(input_type);
 
             // The same arg.Key is passed here as to GetTypes.
-            var prediction = PredictionEngine.Predict
+            return PredictionEngine.Predict
                 (
                     key: arg.Key,
                     modelBytes: arg.ByPath ? File.ReadAllBytes(arg.ModelPath) : arg.Model,
@@ -53,8 +53,6 @@ namespace MelroVan.ML.Core.Engines
                     outputType: output_type,
                     input: input_instance
                 );
-
-            return prediction;
         }
     }
 }

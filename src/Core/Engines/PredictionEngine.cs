@@ -48,21 +48,18 @@ namespace MelroVan.ML.Core.Engines
                 result = engine.Engine.Predict(input);
             }
 
-            var b = new Dictionary<string, object>();
+            var values = new Dictionary<string, object>();
 
             foreach (var property in result.GetType().GetProperties())
             {
-                var name = property.Name;
-                var value = property.GetValue(result);
-
-                b.Add(name, value);
+                values.Add(property.Name, property.GetValue(result));
             }
 
             // "Classes" is added after the output properties, so an output property of that name
             // makes Add throw.
-            b.Add("Classes", engine.Slots);
+            values.Add("Classes", engine.Slots);
 
-            return b;
+            return values;
         }
 
         /// <summary>

@@ -41,8 +41,7 @@ namespace MelroVan.ML.Engine.DynamicTypes {
         /// with distinct types.
         /// </summary>
         public Assembly Compile() {
-            var asm = ConceptModuleBuilder.CompileModule(this);
-            return asm;
+            return ConceptModuleBuilder.CompileModule(this);
         }
 
         public IEnumerator<FactInfo> GetEnumerator() {

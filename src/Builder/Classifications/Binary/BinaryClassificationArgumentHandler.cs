@@ -27,7 +27,7 @@ namespace MelroVan.ML.Builder.Classifications.Binary
                 Label = arg.Label,
                 Input = arg.Input,
                 Output = arg.Output,
-                Optimization = Enum.TryParse(arg.Optimization?.Replace(" ", ""), true, out BinaryClassificationMetric metric) ? (BinaryClassificationMetric)metric : BinaryClassificationMetric.F1Score
+                Optimization = Enum.TryParse(arg.Optimization?.Replace(" ", ""), true, out BinaryClassificationMetric metric) ? metric : BinaryClassificationMetric.F1Score
             };
 
             if (arg.Algorithms != null)

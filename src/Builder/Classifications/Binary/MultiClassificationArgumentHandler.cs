@@ -25,7 +25,7 @@ namespace MelroVan.ML.Builder.Classifications.Binary
                 Label = arg.Label,
                 Input = arg.Input,
                 Output = arg.Output,
-                Optimization = Enum.TryParse(arg.Optimization?.Replace(" ", ""), true, out MulticlassClassificationMetric metric) ? (MulticlassClassificationMetric)metric : MulticlassClassificationMetric.MicroAccuracy
+                Optimization = Enum.TryParse(arg.Optimization?.Replace(" ", ""), true, out MulticlassClassificationMetric metric) ? metric : MulticlassClassificationMetric.MicroAccuracy
             };
 
             if (arg.Algorithms != null)

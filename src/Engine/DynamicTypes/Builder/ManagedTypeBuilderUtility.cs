@@ -26,8 +26,7 @@ namespace MelroVan.ML.Engine.DynamicTypes.Builder {
         }
 
         internal static TypeBuilder GetTypeBuilder(string typeName, ModuleBuilder moduleBuilder) {
-            ConstructorBuilder ctor;
-            return GetTypeBuilder(typeName, moduleBuilder, true, out ctor);
+            return GetTypeBuilder(typeName, moduleBuilder, true, out _);
         }
 
         internal static TypeBuilder GetTypeBuilder(string typeName, ModuleBuilder moduleBuilder, bool defaultConstructor, out ConstructorBuilder constructor) {
@@ -48,8 +47,7 @@ namespace MelroVan.ML.Engine.DynamicTypes.Builder {
         }
 
         public static ModuleBuilder GetModuleBuilder(string assemblyName, string baseFolderToSave, Version assemblyVersion) {
-            AssemblyBuilder asmBuilder;
-            return GetModuleBuilder(assemblyName, assemblyVersion, baseFolderToSave, out asmBuilder);
+            return GetModuleBuilder(assemblyName, assemblyVersion, baseFolderToSave, out _);
         }
 
         public static ModuleBuilder GetModuleBuilder(string assemblyName, Version assemblyVersion, out AssemblyBuilder assemblyBuilder) {
@@ -66,8 +64,7 @@ namespace MelroVan.ML.Engine.DynamicTypes.Builder {
 
             assemblyBuilder = AssemblyBuilder.DefineDynamicAssembly(assemblyToBuild, AssemblyBuilderAccess.Run);
             // The module takes the assembly's simple name.
-            var moduleBuilder = assemblyBuilder.DefineDynamicModule(assemblyToBuild.Name);
-            return moduleBuilder;
+            return assemblyBuilder.DefineDynamicModule(assemblyToBuild.Name);
         }
 
         /// <summary>
